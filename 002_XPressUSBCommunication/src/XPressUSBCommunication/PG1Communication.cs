@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -413,6 +414,37 @@ namespace XPressUSBCommunication
             return true;
         }
 
+        /// <summary>
+        /// Lists each adapter's description in index order, so a position in devList is the index
+        /// Init takes.
+        /// </summary>
+        public unsafe bool ListAvailableDevices(out string errmsg, out ArrayList devList)
+        {
+            errmsg = "";
+            devList = new ArrayList();
+            uint numDevs = 0;
+            byte[] desc_bytes = new byte[64];
+
+            FT_STATUS ftStatus = FT_ListDevices(&numDevs, null, FT_LIST_NUMBER_ONLY);
+            if (ftStatus != FT_STATUS.FT_OK)
+            {
+                errmsg = "Failed To List Devices " + Convert.ToString(ftStatus);
+                return false;
+            }
+            for (uint i = 0; i < numDevs; i++)
+            {
+                fixed (byte* pter_bytes = desc_bytes)
+                    ftStatus = FT_ListDevices(i, pter_bytes, FT_LIST_BY_INDEX | FT_OPEN_BY_DESCRIPTION);
+                if (ftStatus != FT_STATUS.FT_OK)
+                {
+                    errmsg = "Failed To Get Device Description " + Convert.ToString(ftStatus);
+                    return false;
+                }
+                devList.Add(Encoding.ASCII.GetString(desc_bytes, 0, Array.IndexOf(desc_bytes, (byte)0)));
+            }
+            return true;
+        }
+
         public bool WriteCommand(ref byte[] sbuffer, uint count, bool wait_ok)
         {
             string errmsg;
@@ -787,6 +819,46 @@ namespace XPressUSBCommunication
         {
             dtUnixTimeStamp = 0;
             timezoneID = 0;
+            return false;
+        }
+
+        /// <summary>
+        /// Not supported; always reports failure.
+        /// </summary>
+        public bool SetRTC(uint dtUnixTimeStamp, byte timezoneID)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Not supported; always reports failure.
+        /// </summary>
+        public bool SetRTCWithoutCheck(uint dtUnixTimeStamp, byte timezoneID)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Not supported; always reports failure.
+        /// </summary>
+        public bool SetRTCServiceTime()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Not supported; always reports failure.
+        /// </summary>
+        public bool SetRTCProjectTime()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Not supported; always reports failure.
+        /// </summary>
+        public bool SetRTCTotalTime()
+        {
             return false;
         }
 

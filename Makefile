@@ -1,0 +1,10 @@
+STUB = stubs/ftd2xx/FTD2XX.DLL
+
+.PHONY: test run
+
+$(STUB): stubs/ftd2xx/ftd2xx.c
+	gcc -shared -fPIC -o $@ $<
+
+test: $(STUB)
+	dotnet build XPress.sln
+	dotnet test XPress.sln --no-build
