@@ -8,3 +8,7 @@ $(STUB): stubs/ftd2xx/ftd2xx.c
 test: $(STUB)
 	dotnet build XPress.sln
 	dotnet test XPress.sln --no-build
+
+run: $(STUB)
+	dotnet build 002_XPressUSBCommunication/src/XPressWin/XPressWin.csproj
+	LD_LIBRARY_PATH=$(CURDIR)/stubs/ftd2xx mono 002_XPressUSBCommunication/src/XPressWin/bin/Debug/net48/XPressWin.exe
