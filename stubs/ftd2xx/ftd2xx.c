@@ -63,6 +63,8 @@ static void save(void)
 
 static void reply(const unsigned char *bytes, size_t n)
 {
+    if (n == 0)
+        return; /* realloc to size 0 would free the queue */
     queue = realloc(queue, queued + n);
     memcpy(queue + queued, bytes, n);
     queued += n;
