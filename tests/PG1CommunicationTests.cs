@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using EKClasses;
 using XPressUSBCommunication;
@@ -101,6 +103,26 @@ public class PG1CommunicationTests
         pg1.ReadSamples(ref samples, ref samplecount);
         Assert.Equal(4, samplecount);
         Assert.Equal(new byte[] { 0, 5, 6, 7 }, samples[..4]);
+
+        // A 0 byte ends the transfer at once, without the 2 s wait.
+        memory[258] = 0;
+        pg1 = Open(memory);
+        Assert.True(pg1.SetSampleChannel(1));
+        samplecount = 0;
+        Stopwatch watch = Stopwatch.StartNew();
+        pg1.ReadSamples(ref samples, ref samplecount);
+        Assert.True(watch.ElapsedMilliseconds < 1000);
+        Assert.Equal(3, samplecount);
+
+        // More than the buffer holds: the transfer stops at its end with a 0 byte.
+        memory = new byte[256 + 30005];
+        Array.Fill(memory, (byte)1, 256, 30005);
+        pg1 = Open(memory);
+        Assert.True(pg1.SetSampleChannel(1));
+        samplecount = 0;
+        pg1.ReadSamples(ref samples, ref samplecount);
+        Assert.Equal(29997, samplecount);
+        Assert.Equal(0, samples[29997]);
 
         memory = new byte[258];
         memory[256] = 9;

@@ -531,6 +531,8 @@ namespace XPressUSBCommunication
                 {
                     return false;
                 }
+                if (ftStatus != FT_STATUS.FT_OK || MsgWritten == 0)
+                    return false;
                 if (lbuffer[0] != 0x2A)
                     return false;
             }
@@ -544,14 +546,16 @@ namespace XPressUSBCommunication
         }
 
         /// <summary>
-        /// Sends one byte without waiting for a reply; returns false only if the write itself
-        /// fails.
+        /// Sends one byte, 1 for on and 0 for off, without waiting for a reply; returns false only
+        /// if the write itself fails.
         /// </summary>
         public bool PassThru(bool on)
         {
             byte[] sbuffer = new byte[256];
             if (!on)
                 sbuffer[0] = 0;
+            else
+                sbuffer[0] = 1;
 
             string errmsg;
             if (WriteCommand(ref sbuffer, 1, false, out errmsg))
@@ -603,7 +607,8 @@ namespace XPressUSBCommunication
                 if (MsgWritten > 0)
                 {
                     fixed (byte* pter_buffer = rbuffer)
-                        FT_Read(m_hPort, pter_buffer, MsgWritten, ref eventStatus);
+                        if (FT_Read(m_hPort, pter_buffer, MsgWritten, ref eventStatus) != FT_STATUS.FT_OK)
+                            return false;
                 }
 
                 // Accepts exactly 128 bytes, or 256 bytes whose byte 0x76 is above 3; any other
@@ -648,8 +653,8 @@ namespace XPressUSBCommunication
 
         /// <summary>
         /// Sends a single byte, ignores whether that write succeeded, and returns true only if the
-        /// last byte then queued is 0x2A. WriteCommand's 50 ms pause is the only wait for the
-        /// reply.
+        /// last byte then queued is read and is 0x2A. WriteCommand's 50 ms pause is the only wait
+        /// for the reply.
         /// </summary>
         public unsafe bool GetSatus()
         {
@@ -671,6 +676,7 @@ namespace XPressUSBCommunication
                 if (ftStatus != FT_STATUS.FT_OK)
                 {
                     errmsg = "Failed To read " + Convert.ToString(ftStatus);
+                    return false;
                 }
                 if (rbuffer[inbuffer - 1] == 0x2A)
                 {
@@ -682,8 +688,9 @@ namespace XPressUSBCommunication
 
         /// <summary>
         /// Returns true at once when nothing is queued. Otherwise appends received bytes to
-        /// samplebuffer at samplecount, advancing samplecount, until no byte arrives for 2 s, then
-        /// returns false. samplebuffer must have room for everything received.
+        /// samplebuffer at samplecount, advancing samplecount, until a chunk holding a 0 byte, a
+        /// failed read, SAMPLE_BUFFERSIZE - 3 bytes (then ended by a 0) or 2 s without a byte, then
+        /// returns false. samplebuffer must hold SAMPLE_BUFFERSIZE - 2 bytes.
         /// </summary>
         public unsafe bool ReadSamples(ref byte[] samplebuffer, ref int samplecount)
         {
@@ -710,6 +717,8 @@ namespace XPressUSBCommunication
                             inbuffer = (uint)rbuffer.Length;
                         fixed (byte* pter_buffer = rbuffer)
                             ftStatus = FT_Read(m_hPort, pter_buffer, inbuffer, ref MsgWritten);
+                        if (ftStatus != FT_STATUS.FT_OK)
+                            inbuffer = 0;
 
                         for (i = 0; i < inbuffer; i++)
                         {
@@ -722,14 +731,16 @@ namespace XPressUSBCommunication
                             {
                                 timeout = true;
                                 samplebuffer[samplecount] = (byte)0;
+                                break;
                             }
                         }
                         if (ftStatus != FT_STATUS.FT_OK)
                         {
                             string errmsg = "Failed To read " + Convert.ToString(ftStatus);
+                            timeout = true;
                         }
                     }
-                    timeout = (DateTime.Now.Ticks - dt > 20000000);
+                    timeout = timeout || (DateTime.Now.Ticks - dt > 20000000);
                 }
                 while (!timeout);
                 return false;
