@@ -689,8 +689,8 @@ namespace XPressUSBCommunication
         /// <summary>
         /// Returns true at once when nothing is queued. Otherwise appends received bytes to
         /// samplebuffer at samplecount, advancing samplecount, until a chunk holding a 0 byte, a
-        /// failed read, SAMPLE_BUFFERSIZE - 3 bytes (then ended by a 0) or 2 s without a byte, then
-        /// returns false. samplebuffer must hold SAMPLE_BUFFERSIZE - 2 bytes.
+        /// failed read, samplecount reaching SAMPLE_BUFFERSIZE - 3 (a 0 is then put there) or 2 s
+        /// without a byte, then returns false. samplebuffer must hold SAMPLE_BUFFERSIZE - 2 bytes.
         /// </summary>
         public unsafe bool ReadSamples(ref byte[] samplebuffer, ref int samplecount)
         {
