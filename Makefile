@@ -10,5 +10,5 @@ test: $(STUB)
 	dotnet test XPress.sln --no-build
 
 run: $(STUB)
-	dotnet build 002_XPressUSBCommunication/src/XPressWin/XPressWin.csproj
-	LD_LIBRARY_PATH=$(CURDIR)/stubs/ftd2xx mono 002_XPressUSBCommunication/src/XPressWin/bin/Debug/net48/XPressWin.exe
+	dotnet build XPressWin/XPressWin.csproj
+	LD_LIBRARY_PATH=$(CURDIR)/stubs/ftd2xx mono XPressWin/bin/Debug/net48/XPressWin.exe
