@@ -678,7 +678,7 @@ namespace EKClasses
          */
         public float ADValueToU(byte advalue)
         {
-            return (float)(advalue / 8.278996f);
+            return advalue / 8.278996f;
         }
 
         /**

@@ -37,8 +37,8 @@ namespace XPressUSBCommunication
             ushort i, n;
             bool wait_ok = true;
 
-            sbuffer[0] = (byte)(0x66);
-            sbuffer[1] = (byte)(0x0D);
+            sbuffer[0] = 0x66;
+            sbuffer[1] = 0x0D;
             string errmsg;
             // Waits for the 0x2A acknowledgment before any block data goes out.
             if (!WriteCommand(ref sbuffer, 2, wait_ok, out errmsg))
@@ -82,13 +82,13 @@ namespace XPressUSBCommunication
         {
             byte[] sbuffer = new byte[256];
 
-            sbuffer[0] = (byte)(0x65);
-            sbuffer[1] = (byte)(0x20); 
-            sbuffer[2] = (byte)(0x32);
-            sbuffer[3] = (byte)(0x0D);
+            sbuffer[0] = 0x65;
+            sbuffer[1] = 0x20; 
+            sbuffer[2] = 0x32;
+            sbuffer[3] = 0x0D;
             
             if (dc == DeviceClasses.EK15)
-                sbuffer[2] = (byte)(0x31);
+                sbuffer[2] = 0x31;
 
             string errmsg;
             if (WriteCommand(ref sbuffer, 4, true, out errmsg))
@@ -104,8 +104,8 @@ namespace XPressUSBCommunication
         {
             string errmsg;
             byte[] sbuffer = new byte[256];
-            sbuffer[0] = (byte)(0x77);
-            sbuffer[1] = (byte)(0x0D);
+            sbuffer[0] = 0x77;
+            sbuffer[1] = 0x0D;
 
             if (!WriteCommand(ref sbuffer, 2, true, out errmsg))
             {
@@ -579,8 +579,8 @@ namespace XPressUSBCommunication
 
             for (int block_retry = 0; block_retry < 3; block_retry++)
             {
-                sbuffer[0] = (byte)(0x72);
-                sbuffer[1] = (byte)(0x0D);
+                sbuffer[0] = 0x72;
+                sbuffer[1] = 0x0D;
                 string errmsg;
                 if (!WriteCommand(ref sbuffer, 2, wait_ok, out errmsg))
                     return false;
@@ -663,7 +663,7 @@ namespace XPressUSBCommunication
             string errmsg;
             FT_STATUS ftStatus = FT_STATUS.FT_OTHER_ERROR;
             byte[] sbuffer = new byte[256];
-            sbuffer[0] = (byte)(0x73);
+            sbuffer[0] = 0x73;
             WriteCommand(ref sbuffer, 1, false, out errmsg);
 
             ftStatus = FT_GetStatus(m_hPort, ref inbuffer, ref emptybuffer, ref MsgWritten);
@@ -730,7 +730,7 @@ namespace XPressUSBCommunication
                             if (samplecount > SAMPLE_BUFFERSIZE - 4)
                             {
                                 timeout = true;
-                                samplebuffer[samplecount] = (byte)0;
+                                samplebuffer[samplecount] = 0;
                                 break;
                             }
                         }
@@ -924,18 +924,18 @@ namespace XPressUSBCommunication
         public const uint FT_OPEN_BY_SERIAL_NUMBER = 1;
         public const uint FT_OPEN_BY_DESCRIPTION = 2;
 
-        public const byte FT_BITS_8 = (byte)8;
-        public const byte FT_BITS_7 = (byte)7;
-        public const byte FT_BITS_6 = (byte)6;
-        public const byte FT_BITS_5 = (byte)5;
-        public const byte FT_STOP_BITS_1 = (byte)0;
-        public const byte FT_STOP_BITS_1_5 = (byte)1;
-        public const byte FT_STOP_BITS_2 = (byte)2;
-        public const byte FT_PARITY_NONE = (byte)0;
-        public const byte FT_PARITY_ODD = (byte)1;
-        public const byte FT_PARITY_EVEN = (byte)2;
-        public const byte FT_PARITY_MARK = (byte)3;
-        public const byte FT_PARITY_SPACE = (byte)4;
+        public const byte FT_BITS_8 = 8;
+        public const byte FT_BITS_7 = 7;
+        public const byte FT_BITS_6 = 6;
+        public const byte FT_BITS_5 = 5;
+        public const byte FT_STOP_BITS_1 = 0;
+        public const byte FT_STOP_BITS_1_5 = 1;
+        public const byte FT_STOP_BITS_2 = 2;
+        public const byte FT_PARITY_NONE = 0;
+        public const byte FT_PARITY_ODD = 1;
+        public const byte FT_PARITY_EVEN = 2;
+        public const byte FT_PARITY_MARK = 3;
+        public const byte FT_PARITY_SPACE = 4;
         public const ushort FT_FLOW_NONE = 0x0000;
         public const ushort FT_FLOW_RTS_CTS = 0x0100;
         public const ushort FT_FLOW_DTR_DSR = 0x0200;
