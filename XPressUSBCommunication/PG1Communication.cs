@@ -325,11 +325,8 @@ namespace XPressUSBCommunication
             sbuffer[0] = 0x6D;
             sbuffer[2] = 0x0D;
             string errmsg;
-            short sample_channel;
 
-            sample_channel = sc;
-
-            switch (sample_channel)
+            switch (sc)
             {
                 case 1:
                     sbuffer[1] = 0x31;
@@ -361,7 +358,7 @@ namespace XPressUSBCommunication
         {
             errmsg = "";
 
-            uint foo;
+            uint openFlags;
             FT_STATUS ftStatus = FT_STATUS.FT_OTHER_ERROR;
 
             // Closing an already open handle first lets Init be called again to switch devices
@@ -374,13 +371,13 @@ namespace XPressUSBCommunication
 
             if (m_hPort == 0)
             {
-                foo = dwListDescFlags & ~FT_LIST_BY_INDEX;  //clear Flag
+                openFlags = dwListDescFlags & ~FT_LIST_BY_INDEX;  //clear Flag
 
-                foo = dwListDescFlags & ~FT_LIST_ALL;
+                openFlags = dwListDescFlags & ~FT_LIST_ALL;
 
                 // With dwListDescFlags at its initial 0 the device is opened by index; other flags
                 // open it by the description string with those flags.
-                if (foo == 0)
+                if (openFlags == 0)
                 {
                     ftStatus = FT_Open(currentIndex, ref m_hPort);
                 }
@@ -392,7 +389,7 @@ namespace XPressUSBCommunication
                     Byte[] desc_bytes = encoding.GetBytes(currentDev);
 
                     fixed (byte* pter_bytes = desc_bytes)
-                        ftStatus = FT_OpenEx(pter_bytes, foo, ref m_hPort);
+                        ftStatus = FT_OpenEx(pter_bytes, openFlags, ref m_hPort);
                 }
             }
             if (ftStatus == FT_STATUS.FT_OK)
@@ -572,7 +569,7 @@ namespace XPressUSBCommunication
         {
             byte[] sbuffer = new byte[256];
 
-            uint MsgWritten = 0, emptybuffer = 0, eventStatus = 0;
+            uint inbuffer = 0, emptybuffer = 0, eventStatus = 0;
             bool timeout = false;
             bool wait_ok = false;
             long dt;
@@ -591,9 +588,8 @@ namespace XPressUSBCommunication
                 System.Threading.Thread.Sleep(500);
                 do
                 {
-                    // MsgWritten is reused here as the number of received bytes.
-                    FT_GetStatus(m_hPort, ref MsgWritten, ref emptybuffer, ref eventStatus);
-                    if (MsgWritten >= 128)
+                    FT_GetStatus(m_hPort, ref inbuffer, ref emptybuffer, ref eventStatus);
+                    if (inbuffer >= 128)
                         break;
 
                     timeout = (DateTime.Now.Ticks - dt > 50000000);
@@ -601,19 +597,19 @@ namespace XPressUSBCommunication
                 while (!timeout);
 
 
-                if (MsgWritten > rbuffer.Length)
-                    MsgWritten = (uint)rbuffer.Length;
+                if (inbuffer > rbuffer.Length)
+                    inbuffer = (uint)rbuffer.Length;
 
-                if (MsgWritten > 0)
+                if (inbuffer > 0)
                 {
                     fixed (byte* pter_buffer = rbuffer)
-                        if (FT_Read(m_hPort, pter_buffer, MsgWritten, ref eventStatus) != FT_STATUS.FT_OK)
+                        if (FT_Read(m_hPort, pter_buffer, inbuffer, ref eventStatus) != FT_STATUS.FT_OK)
                             return false;
                 }
 
                 // Accepts exactly 128 bytes, or 256 bytes whose byte 0x76 is above 3; any other
                 // count leads to another attempt.
-                if (MsgWritten == 128 || (MsgWritten == 256 && rbuffer[0x76] > 3))
+                if (inbuffer == 128 || (inbuffer == 256 && rbuffer[0x76] > 3))
                 {
                     // data_buffer[] = rbuffer[], 128 at the time
                     byte cmpSum = 0;
@@ -736,7 +732,6 @@ namespace XPressUSBCommunication
                         }
                         if (ftStatus != FT_STATUS.FT_OK)
                         {
-                            string errmsg = "Failed To read " + Convert.ToString(ftStatus);
                             timeout = true;
                         }
                     }
