@@ -1478,7 +1478,7 @@ namespace EKClasses
             }
         }
 
-        private float minPressValueInPSI = float.NaN;
+        private float minPressureValue = float.NaN;
 
         public float MinPressureValue
         {
@@ -1486,8 +1486,8 @@ namespace EKClasses
             // from MinPressure through the 750 bar offset conversion. Once set, the stored value
             // is returned unchanged, and assigning NaN brings back the derived value.
             // FillFromBuffer never assigns it.
-            get { return float.IsNaN(minPressValueInPSI) ? (float)Math.Round(ADValueToP750Bar(MinPressure), 2) : minPressValueInPSI; }
-            set { minPressValueInPSI = value; }
+            get { return float.IsNaN(minPressureValue) ? (float)Math.Round(ADValueToP750Bar(MinPressure), 2) : minPressureValue; }
+            set { minPressureValue = value; }
         }
 
     }/* Smart*/
