@@ -714,7 +714,10 @@ namespace XPressUSBCommunication
                         fixed (byte* pter_buffer = rbuffer)
                             ftStatus = FT_Read(m_hPort, pter_buffer, inbuffer, ref MsgWritten);
                         if (ftStatus != FT_STATUS.FT_OK)
+                        {
                             inbuffer = 0;
+                            timeout = true;
+                        }
 
                         for (i = 0; i < inbuffer; i++)
                         {
@@ -729,10 +732,6 @@ namespace XPressUSBCommunication
                                 samplebuffer[samplecount] = 0;
                                 break;
                             }
-                        }
-                        if (ftStatus != FT_STATUS.FT_OK)
-                        {
-                            timeout = true;
                         }
                     }
                     timeout = timeout || (DateTime.Now.Ticks - dt > 20000000);
